@@ -35,10 +35,9 @@ namespace Dazzle.ResourceProvider
         /// </summary>
         _AllPossibleValues    = ~0u,
         /// <summary>
-        /// Icon256 is excluded, so cache lookups and the AllIcons check in GetDetails never cover
-        /// the 256 size.
+        /// Every icon size, so the AllIcons check in GetDetails covers each of them.
         /// </summary>
-        AllIcons              = Icon16 | Icon32 | Icon48,
+        AllIcons              = Icon16 | Icon32 | Icon48 | Icon256,
     }
 
     public static class DetailsEx
@@ -220,11 +219,12 @@ namespace Dazzle.ResourceProvider
                         using (Tracer.Icon.Block("Get Legacy icon and convert to Icon32"))
                         {
                             // After any network fetch, Icon32 falls back to the legacy icon data.
-                            // The error is traced in every case, even when that succeeds.
+                            // The error is traced only when that gave no size 32 image either.
                             GetDetailsFromNetwork(Details.LegacyIcon, allowCredUI);
                             AssertBitsets(IsSet(detailsGot, Details.Icon32) == (icon32file != null));
 
-                            Tracer.Icon.Error("Couldn't get a fallback size 32 image for resource \"{0}\"", RID);
+                            if (icon32file == null)
+                                Tracer.Icon.Error("Couldn't get a fallback size 32 image for resource \"{0}\"", RID);
                         }
                     }
 
@@ -284,10 +284,9 @@ namespace Dazzle.ResourceProvider
                     {
                         using (Tracer.Icon.Block("Get icon32 and scale to Icon16"))
                         {
-                            // This condition tests Icon32 but force-checks Icon48. Only an Icon32
-                            // file produces the 16 size.
+                            // Only an Icon32 file produces the 16 size.
                             if (!IsSet(detailsGot, Details.Icon32))
-                                GetDetails_ForceCacheCheck(Details.Icon48, false);
+                                GetDetails_ForceCacheCheck(Details.Icon32, false);
 
                             if (icon32file != null)
                             {

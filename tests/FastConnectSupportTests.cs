@@ -1,0 +1,40 @@
+using System.Linq;
+using System.Threading;
+using FastConnectAPISupport;
+using Xunit;
+
+namespace Dazzle.Tests
+{
+    public class FastConnectSupportTests
+    {
+        [Theory]
+        [InlineData(0, @"Local\CTX_SSON_NORECONNECTION", @"Local\CTX_SSON_RECONNECTION")]
+        [InlineData(2, @"Local\CTX_SSON_RECONNECTION", @"Local\CTX_SSON_NORECONNECTION")]
+        public void SessionCountSignalsItsEvent(int sessionCount, string signalled, string other)
+        {
+            bool created;
+            using (var listener = new EventWaitHandle(false, EventResetMode.ManualReset, signalled, out created))
+            using (var otherListener = new EventWaitHandle(false, EventResetMode.ManualReset, other, out created))
+            using (var trace = new TraceCapture())
+            {
+                FastConnectSupport.InitialiseFCIsReconnectInProgressSessionSupport(sessionCount);
+
+                Assert.True(listener.WaitOne(0));
+                Assert.False(otherListener.WaitOne(0));
+                // The event already existed, since the listener made it first.
+                Assert.Contains(trace.Lines, l => l.Contains("Unable to emit Fast Connect IsReconnectInProgress event."));
+            }
+        }
+
+        [Fact]
+        public void NewEventTracesNoError()
+        {
+            using (var trace = new TraceCapture())
+            {
+                FastConnectSupport.InitialiseFCIsReconnectInProgressSessionSupport(0);
+
+                Assert.DoesNotContain(trace.Lines, l => l.Contains("ERROR"));
+            }
+        }
+    }
+}

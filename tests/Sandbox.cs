@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+// The tests share the registry, the environment and the trace listeners.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Dazzle.Tests
+{
+    /// <summary>
+    /// Points %APPDATA% and %LOCALAPPDATA% at a new temporary folder, once for all tests.
+    /// </summary>
+    static class Sandbox
+    {
+        public static readonly string Root = Path.Combine(Path.GetTempPath(), "dazzle-tests-" + Guid.NewGuid().ToString("N"));
+
+        static Sandbox()
+        {
+            Environment.SetEnvironmentVariable("APPDATA", Path.Combine(Root, "Roaming"));
+            Environment.SetEnvironmentVariable("LOCALAPPDATA", Path.Combine(Root, "Local"));
+        }
+
+        public static void Init()
+        {
+        }
+    }
+
+    /// <summary>
+    /// Collects the trace lines written while it is open.
+    /// </summary>
+    sealed class TraceCapture : TraceListener
+    {
+        public readonly List<string> Lines = new List<string>();
+
+        public TraceCapture()
+        {
+            Trace.Listeners.Add(this);
+        }
+
+        public override void Write(string message) { lock (Lines) Lines.Add(message); }
+        public override void WriteLine(string message) { lock (Lines) Lines.Add(message); }
+
+        protected override void Dispose(bool disposing)
+        {
+            Trace.Listeners.Remove(this);
+            base.Dispose(disposing);
+        }
+    }
+}
