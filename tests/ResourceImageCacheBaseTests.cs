@@ -75,7 +75,7 @@ namespace Dazzle.Tests
             first.GetDetailsFromNetworkIfNecessary(Details.Icon48, false);
 
             AssertImage(first.ImageFile48, 48);
-            Assert.StartsWith(Path.GetFullPath(Config.ImageCacheDir), first.ImageFile48);
+            Assert.StartsWith(Config.ImageCacheDir, first.ImageFile48);
 
             var second = new ProviderResource(rid, Details.Icon32);
             second.GetDetailsFromNetworkIfNecessary(Details.Icon48, false);

@@ -10,7 +10,8 @@ using Xunit;
 namespace Dazzle.Tests
 {
     /// <summary>
-    /// Points %APPDATA% and %LOCALAPPDATA% at a new temporary folder, once for all tests.
+    /// Points %APPDATA%, %LOCALAPPDATA% and the desktop at a new temporary folder, once for all
+    /// tests.
     /// </summary>
     static class Sandbox
     {
@@ -20,6 +21,7 @@ namespace Dazzle.Tests
         {
             Environment.SetEnvironmentVariable("APPDATA", Path.Combine(Root, "Roaming"));
             Environment.SetEnvironmentVariable("LOCALAPPDATA", Path.Combine(Root, "Local"));
+            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Path.Combine(Root, "Desktop"));
         }
 
         public static void Init()

@@ -93,27 +93,27 @@ namespace Dazzle
 
         public static string CacheDirectory
         {
-            get { return AnthemLocalStoreDirectory + @"\Cache"; }
+            get { return Utils.ExpandEnvironmentVariables(@"%LOCALAPPDATA%\Obrotro\SelfService\Cache"); }
         }
 
         public static string RawCacheDir
         {
-            get { return AnthemLocalStoreDirectory + @"\RawCache"; }
+            get { return Utils.ExpandEnvironmentVariables(@"%LOCALAPPDATA%\Obrotro\SelfService\RawCache"); }
         }
 
         public static string ImageCacheDir
         {
-            get { return AnthemLocalStoreDirectory + @"\Images"; }
+            get { return Utils.ExpandEnvironmentVariables(@"%LOCALAPPDATA%\Obrotro\SelfService\Images"); }
         }
 
         public static string TempDirectory
         {
-            get { return AnthemLocalStoreDirectory + @"\Temp"; }
+            get { return Utils.ExpandEnvironmentVariables(@"%LOCALAPPDATA%\Obrotro\SelfService\Temp"); }
         }
 
         public static string BatchFileDir
         {
-            get { return AnthemLocalStoreDirectory + @"\BatchFiles"; }
+            get { return Utils.ExpandEnvironmentVariables(@"%LOCALAPPDATA%\Obrotro\SelfService\BatchFiles"); }
         }
 
         public static string AnthemTraceDirectory

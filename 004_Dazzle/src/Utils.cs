@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 
 namespace Dazzle
 {
@@ -6,10 +7,11 @@ namespace Dazzle
     {
         /// <summary>
         /// Replaces each %NAME% with that environment variable's value; unknown names are kept.
+        /// The Windows-style separators are given as this system's (the same on Windows).
         /// </summary>
         public static string ExpandEnvironmentVariables(string path)
         {
-            return Environment.ExpandEnvironmentVariables(path);
+            return Environment.ExpandEnvironmentVariables(path).Replace('\\', Path.DirectorySeparatorChar);
         }
 
         public static string GetAllUsersStartMenuDir()

@@ -41,8 +41,7 @@ namespace Dazzle.DB
         }
 
         /// <summary>
-        /// Characters that a file name can't hold are replaced, so each key names one file. The
-        /// path is a full one, which an image can be saved to and loaded from as it is.
+        /// Characters that a file name can't hold are replaced, so each key names one file.
         /// </summary>
         static string FileFor(string key)
         {
@@ -50,7 +49,7 @@ namespace Dazzle.DB
             foreach (char c in Path.GetInvalidFileNameChars())
                 name.Replace(c, '_');
             name.Replace('\\', '_');
-            return Path.GetFullPath(Path.Combine(Config.ImageCacheDir, name + ".png"));
+            return Path.Combine(Config.ImageCacheDir, name + ".png");
         }
     }
 }

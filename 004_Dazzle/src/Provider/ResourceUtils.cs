@@ -15,7 +15,7 @@ namespace Dazzle.Provider
                 return null;
 
             Directory.CreateDirectory(Config.TempDirectory);
-            string copy = Path.GetFullPath(Path.Combine(Config.TempDirectory, Guid.NewGuid().ToString("N") + Path.GetExtension(file)));
+            string copy = Path.Combine(Config.TempDirectory, Guid.NewGuid().ToString("N") + Path.GetExtension(file));
             File.Copy(file, copy);
             return copy;
         }
