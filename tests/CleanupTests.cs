@@ -16,6 +16,8 @@ namespace Dazzle.Tests
         {
             Sandbox.Init();
             Dispose();
+            // Windows always has this key; the reset expects it.
+            Registry.CurrentUser.CreateSubKey(@"Software\Classes").Close();
         }
 
         public void Dispose()
