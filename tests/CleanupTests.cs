@@ -30,12 +30,6 @@ namespace Dazzle.Tests
                 Directory.Delete(Sandbox.Root, true);
         }
 
-        static void Set(RegistryKey hive, string key, string name, object value)
-        {
-            using (RegistryKey k = hive.CreateSubKey(key))
-                k.SetValue(name, value);
-        }
-
         static bool Exists(RegistryKey hive, string key)
         {
             using (RegistryKey k = hive.OpenSubKey(key))
@@ -53,13 +47,13 @@ namespace Dazzle.Tests
         [Fact]
         public void CurrentUserResetRemovesTheUsersReceiverData()
         {
-            Set(Registry.CurrentUser, Dazzle, "PrimaryStore", "Store");
-            Set(Registry.CurrentUser, @"Software\Obrotro\Receiver", "EnableFTU", 1);
+            Sandbox.Set(Registry.CurrentUser, Dazzle, "PrimaryStore", "Store");
+            Sandbox.Set(Registry.CurrentUser, @"Software\Obrotro\Receiver", "EnableFTU", 1);
             // An empty ObrotroID is left by the dirty pass, so only the uninstall removes the app.
-            Set(Registry.CurrentUser, Uninstall + @"\TestApp", "ObrotroID", "");
-            Set(Registry.CurrentUser, @"Software\Classes\.obtest", "", "DazzleDefaultFTA.obtest");
-            Set(Registry.CurrentUser, @"Software\Classes\.obtest", "DazzleFTAChoice", "Store");
-            Set(Registry.CurrentUser, @"Software\Classes\.obtest", "Other", "kept");
+            Sandbox.Set(Registry.CurrentUser, Uninstall + @"\TestApp", "ObrotroID", "");
+            Sandbox.Set(Registry.CurrentUser, @"Software\Classes\.obtest", "", "DazzleDefaultFTA.obtest");
+            Sandbox.Set(Registry.CurrentUser, @"Software\Classes\.obtest", "DazzleFTAChoice", "Store");
+            Sandbox.Set(Registry.CurrentUser, @"Software\Classes\.obtest", "Other", "kept");
             string store = Folder(@"%APPDATA%\Obrotro\SelfService");
             string stubs = Folder(@"%APPDATA%\Obrotro\SelfService\Stubs");
             string cache = Folder(@"%LOCALAPPDATA%\Obrotro\SelfService\Cache");
@@ -89,11 +83,11 @@ namespace Dazzle.Tests
         [Fact]
         public void CurrentUserResetKeepsAPerMachineInstallsSettings()
         {
-            Set(Registry.CurrentUser, Dazzle, "InstallDir", @"C:\Program Files\Obrotro\SelfServicePlugin");
-            Set(Registry.CurrentUser, Dazzle, "FirstRunInstallDate", "2026-01-01");
-            Set(Registry.CurrentUser, Dazzle, "FTAShortcut", "1");
-            Set(Registry.CurrentUser, Dazzle + @"\Sites\Store", "Name", "Store");
-            Set(Registry.CurrentUser, Dazzle + @"\Native\TestApp", "ObrotroID", "TestApp");
+            Sandbox.Set(Registry.CurrentUser, Dazzle, "InstallDir", @"C:\Program Files\Obrotro\SelfServicePlugin");
+            Sandbox.Set(Registry.CurrentUser, Dazzle, "FirstRunInstallDate", "2026-01-01");
+            Sandbox.Set(Registry.CurrentUser, Dazzle, "FTAShortcut", "1");
+            Sandbox.Set(Registry.CurrentUser, Dazzle + @"\Sites\Store", "Name", "Store");
+            Sandbox.Set(Registry.CurrentUser, Dazzle + @"\Native\TestApp", "ObrotroID", "TestApp");
 
             Cleanup.Control.Cleanup(false, false);
 
@@ -108,8 +102,8 @@ namespace Dazzle.Tests
         {
             foreach (RegistryKey hive in new[] { Registry.LocalMachine, Registry.CurrentUser })
             {
-                Set(hive, Cleanup.Control.ControlPath, "ClipboardAllowed", "0");
-                Set(hive, IcaClient + @"\Connections", "Last", "server");
+                Sandbox.Set(hive, Cleanup.Control.ControlPath, "ClipboardAllowed", "0");
+                Sandbox.Set(hive, IcaClient + @"\Connections", "Last", "server");
             }
 
             Cleanup.Control.Cleanup(true, false);
@@ -124,8 +118,8 @@ namespace Dazzle.Tests
         [Fact]
         public void CurrentUserResetLeavesTheMachinesIcaSettings()
         {
-            Set(Registry.LocalMachine, IcaClient + @"\Connections", "Last", "server");
-            Set(Registry.CurrentUser, IcaClient + @"\Connections", "Last", "server");
+            Sandbox.Set(Registry.LocalMachine, IcaClient + @"\Connections", "Last", "server");
+            Sandbox.Set(Registry.CurrentUser, IcaClient + @"\Connections", "Last", "server");
 
             Cleanup.Control.Cleanup(false, false);
 

@@ -26,25 +26,19 @@ namespace Dazzle.Tests
             Registry.LocalMachine.DeleteSubKeyTree(@"Software\Policies\Obrotro", false);
         }
 
-        static void Set(RegistryKey hive, string key, string name, object value)
-        {
-            using (RegistryKey k = hive.CreateSubKey(key))
-                k.SetValue(name, value);
-        }
-
         [Fact]
         public void EachKeyOverridesTheOnesAfterIt()
         {
             // The value each key gives is the name of that key; the first key in precedence wins.
             string[] names = { "StartMenuNameFormatString", "DesktopNameFormatString", "DesktopDir", "StartMenuDir" };
-            Set(Registry.CurrentUser, CurrentUser, "PrimaryStore", "TestStore");
+            Sandbox.Set(Registry.CurrentUser, CurrentUser, "PrimaryStore", "TestStore");
             for (int i = 0; i < names.Length; i++)
             {
-                if (i < 1) Set(Registry.CurrentUser, Own, names[i], "own");
-                if (i < 2) Set(Registry.CurrentUser, Store, names[i], "store");
-                if (i < 3) Set(Registry.CurrentUser, CurrentUser, names[i], "user");
-                Set(Registry.LocalMachine, Policy, names[i], "policy");
-                Set(Registry.LocalMachine, Machine, names[i], "machine");
+                if (i < 1) Sandbox.Set(Registry.CurrentUser, Own, names[i], "own");
+                if (i < 2) Sandbox.Set(Registry.CurrentUser, Store, names[i], "store");
+                if (i < 3) Sandbox.Set(Registry.CurrentUser, CurrentUser, names[i], "user");
+                Sandbox.Set(Registry.LocalMachine, Policy, names[i], "policy");
+                Sandbox.Set(Registry.LocalMachine, Machine, names[i], "machine");
             }
 
             var settings = new ProviderSettings(Own);
@@ -58,8 +52,8 @@ namespace Dazzle.Tests
         [Fact]
         public void MachineKeyAndDwordValuesAreReadAndDefaultsStayOtherwise()
         {
-            Set(Registry.LocalMachine, Machine, "PutShortcutsOnDesktop", 1);
-            Set(Registry.LocalMachine, Machine, "AutoReinstallModifiedApps", 0);
+            Sandbox.Set(Registry.LocalMachine, Machine, "PutShortcutsOnDesktop", 1);
+            Sandbox.Set(Registry.LocalMachine, Machine, "AutoReinstallModifiedApps", 0);
 
             var settings = new ProviderSettings(null);
 
@@ -94,7 +88,7 @@ namespace Dazzle.Tests
         [InlineData(@"Apps\Startup", @"Apps\Startup")]
         public void StartMenuFolderIsValidated(string configured, string expected)
         {
-            Set(Registry.CurrentUser, CurrentUser, "StartMenuDir", configured);
+            Sandbox.Set(Registry.CurrentUser, CurrentUser, "StartMenuDir", configured);
 
             Assert.Equal(expected, new ProviderSettings(null).StartMenuRootUnderPrograms);
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using Microsoft.Win32;
 using Xunit;
 
 // The tests share the registry, the environment and the trace listeners.
@@ -26,6 +27,15 @@ namespace Dazzle.Tests
 
         public static void Init()
         {
+        }
+
+        /// <summary>
+        /// Sets a registry value, making its key as needed.
+        /// </summary>
+        public static void Set(RegistryKey hive, string key, string name, object value)
+        {
+            using (RegistryKey k = hive.CreateSubKey(key))
+                k.SetValue(name, value);
         }
     }
 
