@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Dazzle;
 using Dazzle.DB;
 using Microsoft.Win32;
@@ -86,14 +87,7 @@ namespace Cleanup
 
         static Process[] RunningProcesses()
         {
-            Process[] all = new Process[0];
-            foreach (string name in ReceiverProcesses)
-            {
-                Process[] found = Process.GetProcessesByName(name);
-                Array.Resize(ref all, all.Length + found.Length);
-                found.CopyTo(all, all.Length - found.Length);
-            }
-            return all;
+            return ReceiverProcesses.SelectMany(Process.GetProcessesByName).ToArray();
         }
     }
 

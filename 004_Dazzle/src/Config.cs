@@ -1,3 +1,4 @@
+using System.IO;
 using Microsoft.Win32;
 
 namespace Dazzle
@@ -83,7 +84,7 @@ namespace Dazzle
 
         public static string CommonStubDirectory
         {
-            get { return Utils.ExpandEnvironmentVariables(@"%APPDATA%\Obrotro\SelfService\Stubs"); }
+            get { return Path.Combine(AnthemStoreDirectory, "Stubs"); }
         }
 
         public static string AnthemLocalStoreDirectory
@@ -93,27 +94,27 @@ namespace Dazzle
 
         public static string CacheDirectory
         {
-            get { return Utils.ExpandEnvironmentVariables(@"%LOCALAPPDATA%\Obrotro\SelfService\Cache"); }
+            get { return Path.Combine(AnthemLocalStoreDirectory, "Cache"); }
         }
 
         public static string RawCacheDir
         {
-            get { return Utils.ExpandEnvironmentVariables(@"%LOCALAPPDATA%\Obrotro\SelfService\RawCache"); }
+            get { return Path.Combine(AnthemLocalStoreDirectory, "RawCache"); }
         }
 
         public static string ImageCacheDir
         {
-            get { return Utils.ExpandEnvironmentVariables(@"%LOCALAPPDATA%\Obrotro\SelfService\Images"); }
+            get { return Path.Combine(AnthemLocalStoreDirectory, "Images"); }
         }
 
         public static string TempDirectory
         {
-            get { return Utils.ExpandEnvironmentVariables(@"%LOCALAPPDATA%\Obrotro\SelfService\Temp"); }
+            get { return Path.Combine(AnthemLocalStoreDirectory, "Temp"); }
         }
 
         public static string BatchFileDir
         {
-            get { return Utils.ExpandEnvironmentVariables(@"%LOCALAPPDATA%\Obrotro\SelfService\BatchFiles"); }
+            get { return Path.Combine(AnthemLocalStoreDirectory, "BatchFiles"); }
         }
 
         public static string AnthemTraceDirectory

@@ -24,8 +24,7 @@ namespace Dazzle.DB
         {
             string file = FileFor(key);
             Directory.CreateDirectory(Config.ImageCacheDir);
-            using (FileStream stream = File.Create(file))
-                image.Save(stream, ImageFormat.Png);
+            image.Save(file, ImageFormat.Png);
             return file;
         }
 
