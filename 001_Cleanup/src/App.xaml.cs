@@ -38,15 +38,28 @@ namespace Cleanup
             string tracingConfig;
             bool reboot;
 
-            // Another process with this name is already running, so it is brought forward and this
+            // Another copy of this program is already running, so it is brought forward and this
             // one quits before tracing or any reset starts.
             if (allProcesses.Length > 1)
             {
+                bool anotherCopyRunning = false;
                 foreach (Process checkProcess in allProcesses)
                 {
-                    // Processes with the same name but a different executable path are left alone.
-                    if (checkProcess.MainModule.FileName.Equals(currentProcess.MainModule.FileName))
+                    // Processes with the same name but a different executable path are left alone, and
+                    // so are those whose path can't be read (another user's, or one with higher rights).
+                    string checkFileName;
+                    try
                     {
+                        checkFileName = checkProcess.MainModule.FileName;
+                    }
+                    catch
+                    {
+                        continue;
+                    }
+
+                    if (checkFileName.Equals(currentProcess.MainModule.FileName))
+                    {
+                        anotherCopyRunning |= checkProcess.Id != currentProcess.Id;
                         windowList = new List<IntPtr>();
                         // EnumWindows visits every top-level window, and returning true keeps the
                         // enumeration going.
@@ -69,8 +82,11 @@ namespace Cleanup
                         }
                     }
                 }
-                App.Current.Shutdown();
-                return;
+                if (anotherCopyRunning)
+                {
+                    App.Current.Shutdown();
+                    return;
+                }
             }
 
             tracingConfig = Config.AutoTrace ? Config.DefaultTracingConfiguration : null;

@@ -115,23 +115,24 @@ namespace Cleanup
             ProcessStartInfo processStartInfo = new ProcessStartInfo(appPath, args);
             processStartInfo.Verb = "runas";
 
-            Process p = new Process
+            using (Process p = new Process
             {
                 EnableRaisingEvents = true,
                 StartInfo = processStartInfo
-            };
-
-            try
+            })
             {
-                p.Start();
-            }
-            catch (Exception)
-            {
-                return false;
-            }
+                try
+                {
+                    p.Start();
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
 
-            p.WaitForExit();
-            return true;
+                p.WaitForExit();
+                return p.ExitCode == 0;
+            }
         }
 
         public static void ClearLocalAppRegistrySettings()
@@ -741,7 +742,9 @@ namespace Cleanup
                     else {
 						// OpenSubKey returns null when access is denied. The recursive call then
 						// throws on key.Name, and only that branch's catch handles it.
-						CleanClasses(key.OpenSubKey(subKey, true));
+						using (RegistryKey subKeyHandle = key.OpenSubKey(subKey, true)) {
+							CleanClasses(subKeyHandle);
+						}
 					}
 				}
 				string[] valueNames = key.GetValueNames();
