@@ -17,24 +17,34 @@ namespace Dazzle.Tests
             using (var otherListener = new EventWaitHandle(false, EventResetMode.ManualReset, other, out created))
             using (var trace = new TraceCapture())
             {
+                // An earlier call's event stays signalled in this process.
+                listener.Reset();
+                otherListener.Reset();
+
                 FastConnectSupport.InitialiseFCIsReconnectInProgressSessionSupport(sessionCount);
 
                 Assert.True(listener.WaitOne(0));
                 Assert.False(otherListener.WaitOne(0));
                 // The event already existed, since the listener made it first.
-                Assert.Contains(trace.Lines, l => l.Contains("Unable to emit Fast Connect IsReconnectInProgress event."));
+                Assert.DoesNotContain(trace.Lines, l => l.Contains("ERROR"));
             }
         }
 
-        [Fact]
-        public void NewEventTracesNoError()
+        [Theory]
+        [InlineData(0, @"Local\CTX_SSON_NORECONNECTION")]
+        [InlineData(2, @"Local\CTX_SSON_RECONNECTION")]
+        public void EventStaysSignalledForALaterListener(int sessionCount, string signalled)
         {
             using (var trace = new TraceCapture())
             {
-                FastConnectSupport.InitialiseFCIsReconnectInProgressSessionSupport(0);
+                FastConnectSupport.InitialiseFCIsReconnectInProgressSessionSupport(sessionCount);
 
                 Assert.DoesNotContain(trace.Lines, l => l.Contains("ERROR"));
             }
+
+            bool created;
+            using (var listener = new EventWaitHandle(false, EventResetMode.ManualReset, signalled, out created))
+                Assert.True(listener.WaitOne(0));
         }
     }
 }

@@ -9,6 +9,7 @@ namespace FastConnectAPISupport
     {
         private bool _isBusyEventCreated = false;
         private EventWaitHandle _fastConnectBusyEvent;
+        private static EventWaitHandle _fastConnectNoReconnectEvent;
 
         #region singleton
         private static volatile FastConnectSupport _instance;
@@ -72,21 +73,16 @@ namespace FastConnectAPISupport
             bool success = false;
             // Local\ puts the event in this session's namespace, so each remote desktop session
             // signals only its own listeners.
-            using (EventWaitHandle fastConnectBusyEvent = new EventWaitHandle(
+            Instance._fastConnectBusyEvent = new EventWaitHandle(
                                         initialState: false,
                                         mode: EventResetMode.ManualReset,
                                         name: @"Local\CTX_SSON_RECONNECTION",
-                                        createdNew: out success))
-            {
-                // Manual reset keeps the event signalled for every waiter until something resets
-                // it; disposing this handle at the end of the using block removes the event once
-                // no other handle holds it.
-                fastConnectBusyEvent.Set();
-                // The result is createdNew, not whether Set worked: it is false when another
-                // handle already created an event of this name, and the caller then logs that as a
-                // failed emit.
-                return success;
-            }
+                                        createdNew: out success);
+            // Manual reset keeps the event signalled for every waiter until something resets
+            // it; the singleton keeps its handle open, so the event lasts as long as this process.
+            // The result is whether Set worked, whether or not another handle created the event.
+            success = Instance._fastConnectBusyEvent.Set();
+            return success;
         }
 
         private static bool EmitIsNoReconnectInProgressEvent()
@@ -95,15 +91,14 @@ namespace FastConnectAPISupport
 
             // Use a separate event from CTX_SSON_RECONNECTION to tell Fast Connect API that we've started with no reconnect 
             // but not use the singleton implementation so we can safetly close it when whatsnew starts.
-            using (EventWaitHandle fastConnectBusyEvent = new EventWaitHandle(
+            // Until then its handle stays open, so the event outlives this call.
+            _fastConnectNoReconnectEvent = new EventWaitHandle(
                                         initialState: false,
                                         mode: EventResetMode.ManualReset,
                                         name: @"Local\CTX_SSON_NORECONNECTION", 
-                                        createdNew: out success))
-            {
-                fastConnectBusyEvent.Set();
-                return success;
-            }
+                                        createdNew: out success);
+            success = _fastConnectNoReconnectEvent.Set();
+            return success;
         }
     }
 }
