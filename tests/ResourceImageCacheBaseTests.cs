@@ -84,6 +84,19 @@ namespace Dazzle.Tests
             Assert.Equal(0, second.ProviderCalls);
         }
 
+        [Fact]
+        public void CachedIcon256IsReadByTheNextResource()
+        {
+            string rid = NewRid();
+            var first = new ProviderResource(rid, Details.Icon256);
+            first.GetDetailsFromNetworkIfNecessary(Details.Icon256, false);
+
+            var second = new ProviderResource(rid, Details.None);
+
+            AssertImage(second.ImageFile256, 256);
+            Assert.Equal(first.ImageFile256, second.ImageFile256);
+        }
+
         [Theory]
         [InlineData(Details.Icon256, Details.Icon32)]
         [InlineData(Details.Icon16, Details.Icon32 | Details.Icon48)]

@@ -61,8 +61,8 @@ namespace Dazzle.ResourceProvider
     public abstract class ResourceImageCacheBase : ResourceBase, IResource
     {
         /// <summary>
-        /// A shared 1x1 sentinel returned when scaling has nothing to scale or fails. It is
-        /// compared by reference.
+        /// A shared 1x1 sentinel returned when scaling has nothing to scale. It is compared by
+        /// reference.
         /// </summary>
         static readonly Bitmap noBitmap = new Bitmap(1, 1);
 
@@ -157,11 +157,10 @@ namespace Dazzle.ResourceProvider
             if (checkDetails == 0)
                 return requestedDetails & ~detailsGot;
 
-            // Icon256 is never read here. Its bit is still cleared from uncheckedFromCache when
-            // requested.
             if (IsSet(checkDetails, Details.Icon16)) ImageFile16 = ImageFileCache.Get(iconKey(Details.Icon16));
             if (IsSet(checkDetails, Details.Icon32)) ImageFile32 = ImageFileCache.Get(iconKey(Details.Icon32));
             if (IsSet(checkDetails, Details.Icon48)) ImageFile48 = ImageFileCache.Get(iconKey(Details.Icon48));
+            if (IsSet(checkDetails, Details.Icon256)) ImageFile256 = ImageFileCache.Get(iconKey(Details.Icon256));
 
             // clear all the bits we checked - leaving only bits on we have yet to check
             uncheckedFromCache &= ~checkDetails;
@@ -341,8 +340,8 @@ namespace Dazzle.ResourceProvider
 
         private static Bitmap ScaleBitmap(Bitmap src, int newsize)
         {
-            // Null or sentinel input returns the sentinel. Callers then cache the 1x1 image in
-            // place of a scaled one.
+            // Null or sentinel input returns the sentinel, and a failure a new 1x1 image, which
+            // callers dispose. Callers then cache the 1x1 image in place of a scaled one.
             if (src == null || src == noBitmap)
                 return noBitmap;
 
@@ -363,7 +362,7 @@ namespace Dazzle.ResourceProvider
             catch (Exception e)
             {
                 Tracer.Icon.Error(e, "ScaleBitmap");
-                return noBitmap;
+                return new Bitmap(1, 1);
             }
         }
 
